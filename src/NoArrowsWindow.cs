@@ -1,0 +1,94 @@
+using DG.Tweening;
+using TigerForge;
+using UnityEngine;
+using UnityEngine.UI;
+using YG;
+
+/// <summary>
+/// Shown when arrows run out. It fades in the blocker, slides up the panel, and only after that
+/// shows the restart button.
+/// </summary>
+public class NoArrowsWindow : MonoBehaviour
+{
+
+    [SerializeField] private Image block;
+    [SerializeField] private RectTransform starsPanel;
+
+    [Header("Buttons")]
+    [SerializeField] private Button btRestart;   
+
+    [Header("Animations")]
+    [SerializeField] private float starsPanelStartY = -420;
+    [SerializeField] private float starsPanelEndY = -200;
+    [SerializeField] private Ease easeMoveStars = Ease.OutCubic;
+
+    private int levelId;
+
+    public void Show()
+    {
+        gameObject.SetActive(true);
+        levelId = GameManager.Instance.gameData.data.currentLevelID;
+
+        btRestart.gameObject.SetActive(false);
+
+        // A near-instant tween resets the panel to its start position, so a reopened window
+        // animates from the same place.
+        starsPanel.DOAnchorPosY(starsPanelStartY, 0.01f);
+
+        block.gameObject.SetActive(true);
+        var img = block.GetComponent<Image>();
+        Color curColor = img.color;
+        // The target colour is captured before the alpha is set to 0, so the fade ends at the
+        // blocker's configured colour.
+        img.color = curColor.SetAlpha(0);
+        img.DOColor(curColor, 1f).onComplete = () =>
+        {           
+            gameObject.SetActive(true);
+            MoveCongrats();
+        };
+
+        // Subscribed on every Show and removed in OnDisable, so only one subscription is live
+        // while the window is open.
+        EventManager.StartListening(EventManager.HIDE_LOSE_WINDOW, Hide);
+    }
+
+    private void OnDisable()
+    {
+        EventManager.StopListening(EventManager.HIDE_LOSE_WINDOW, Hide);
+    }
+
+    void Hide()
+    {
+        gameObject.SetActive(false);
+    }
+
+    void MoveCongrats()
+    {
+        starsPanel.DOAnchorPosY(starsPanelEndY, 0.4f).SetEase(easeMoveStars)
+            .onComplete = () =>
+           {
+               ShowButtons();
+           };        
+    }
+
+    void ShowButtons()
+    {
+        btRestart.gameObject.SetActive(true);
+
+        InitButtons();
+    }
+
+    /// <summary>
+    /// Each time the buttons are shown another listener is added, so a reused window calls
+    /// StartGame once per showing.
+    /// </summary>
+    void InitButtons()
+    {       
+        btRestart.onClick.AddListener(NextLevel);
+    }   
+
+    void NextLevel()
+    {
+        GameManager.Instance.StartGame(true);
+    }
+}
