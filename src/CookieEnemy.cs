@@ -94,6 +94,11 @@ public class CookieEnemy : MonoBehaviour
         }
 
         die = true;
+        TransformationManager transformationManager = Object.FindAnyObjectByType<TransformationManager>();
+        if (transformationManager != null)
+        {
+            transformationManager.AddCrumbModeTime(crumbTime);
+        }
         // Pulses the hit blend between 0 and 0.3, taking 0.8 s per half cycle, for as long as the
         // enemy exists.
         hitTweener = effectsMaterial.DOFloat(0.3f, HITEFFECT_BLEND, 0.8f).From(0f).SetEase(Ease.InOutSine).SetLoops(-1, LoopType.Yoyo);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using DG.Tweening;
 
 public class DynamicCameraZoom : MonoBehaviour
 {
@@ -91,5 +92,10 @@ public class DynamicCameraZoom : MonoBehaviour
 
     public void SetZoom(float zoom, float duration = 0.5f)
     {
+        defaultZoom = zoom;
+        if (targetCamera != null)
+        {
+            targetCamera.DOOrthoSize(zoom, duration);
+        }
     }
 }

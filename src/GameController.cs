@@ -50,6 +50,8 @@ public class GameController : MonoBehaviour
         EventManager.StartListening(EventManager.UPDATE_UI, UpdateUI);
         EventManager.StartListening(EventManager.HIDE_TUTOR, HideHint);
         EventManager.StartListening(EventManager.UPDATE_UI, UpdateArrowsText);
+        EventManager.StartListening(EventManager.LEVEL_COMPLETED, LevelCompleted);
+        btPause.onClick.AddListener(ShowPause);
         ShowHint();
         GameManager.Instance.audioManager.PlayBackMusic();
     }
@@ -93,6 +95,7 @@ public class GameController : MonoBehaviour
         EventManager.StopListening(EventManager.UPDATE_UI, UpdateUI);
         EventManager.StopListening(EventManager.HIDE_TUTOR, HideHint);
         EventManager.StopListening(EventManager.UPDATE_UI, UpdateArrowsText);
+        EventManager.StopListening(EventManager.LEVEL_COMPLETED, LevelCompleted);
     }
 
     private void UpdateUI()

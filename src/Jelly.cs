@@ -361,6 +361,8 @@ public class Jelly : MonoBehaviour , IOnCollisionEnter2D
         {
             return;
         }
+
+        AudioSource.PlayClipAtPoint(audioClip, transform.position);
     }
 
     public Transform GetCenterBoneTransform()

@@ -22,6 +22,11 @@ public class LoadingController : MonoBehaviour
         // spawns.
         LiteLocalization.Init();
 
+        if (loadingLabel != null)
+        {
+            loadingLabel.text = LiteLocalization.Loading();
+        }
+
         if (versionLabel != null)
         {
             versionLabel.text = $" {Application.version}";
