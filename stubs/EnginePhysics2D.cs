@@ -14,7 +14,7 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "GROUND", "Animals", "Spawn" };
+        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", "GROUND", "Animals", "Spawn" };
 
         public int value;
 
