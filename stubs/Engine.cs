@@ -377,37 +377,32 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
 
         internal static void BeginFrame()
         {
             unscaledDeltaTime = Engine.FrameSeconds;
             deltaTime = Engine.FrameSeconds * timeScale;
             time += deltaTime;
-            unscaledTime += unscaledDeltaTime;
-            frameCount++;
         }
 
         internal static void Reset()
         {
-            deltaTime = unscaledDeltaTime = time = unscaledTime = 0f;
+            deltaTime = unscaledDeltaTime = time = 0f;
             fixedDeltaTime = 0.02f;
             timeScale = 1f;
-            frameCount = 0;
         }
     }
 
-    public enum KeyCode { None, Space, Escape, Return, A, D, E, J, K, LeftArrow, RightArrow }
+    public enum KeyCode { None, Space, Escape, A, D, E, J, K, LeftArrow, RightArrow }
 
     /// <summary>Keys and mouse as the host sets them; Down and Up hold only on the frame of the change.</summary>
     public static class Input
     {
         static HashSet<KeyCode> held = new HashSet<KeyCode>(), prevHeld = new HashSet<KeyCode>();
         static HashSet<KeyCode> down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        static bool mouseHeld, mousePrev, mouseDown, mouseUp;
+        static bool mouseHeld, mousePrev, mouseDown;
 
         public static Vector3 mousePosition { get; set; }
 
@@ -424,14 +419,13 @@ namespace UnityEngine
             up = new HashSet<KeyCode>(prevHeld.Except(held));
             prevHeld = new HashSet<KeyCode>(held);
             mouseDown = mouseHeld && !mousePrev;
-            mouseUp = !mouseHeld && mousePrev;
             mousePrev = mouseHeld;
         }
 
         internal static void Reset()
         {
             held.Clear(); prevHeld.Clear(); down.Clear(); up.Clear();
-            mouseHeld = mousePrev = mouseDown = mouseUp = false;
+            mouseHeld = mousePrev = mouseDown = false;
             mousePosition = Vector3.zero;
         }
 
@@ -441,7 +435,6 @@ namespace UnityEngine
         public static bool anyKeyDown => down.Count > 0 || mouseDown;
         public static bool GetMouseButton(int button) => button == 0 && mousePrev;
         public static bool GetMouseButtonDown(int button) => button == 0 && mouseDown;
-        public static bool GetMouseButtonUp(int button) => button == 0 && mouseUp;
     }
 
     public static class Application
@@ -475,7 +468,7 @@ namespace UnityEngine
         public const int NeverSleep = -1;
     }
 
-    public enum SystemLanguage { Belarusian, English, Russian, Turkish, Ukrainian }
+    public enum SystemLanguage { Belarusian, Russian, Turkish, Ukrainian }
 
     /// <summary>Preferences in one JSON file in persistentDataPath.</summary>
     public static class PlayerPrefs
@@ -544,7 +537,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {

@@ -209,10 +209,8 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get; private set; }
-
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency };
+            new AudioClip { name = name };
     }
 
     /// <summary>Plays nothing: each sound started prints "audio: NAME".</summary>
@@ -255,7 +253,7 @@ namespace UnityEngine.Video
         public event EventHandler loopPointReached;
         [NonSerialized] double playedTime;
 
-        public bool isPlaying { get; private set; }
+        bool isPlaying;
 
         public void Play()
         {

@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public enum RigidbodyType2D { Dynamic, Kinematic, Static }
     public enum CollisionDetectionMode2D { Discrete, Continuous }
-    public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
+    public enum RigidbodyInterpolation2D { None, Interpolate }
 
     public struct LayerMask
     {
@@ -68,7 +68,7 @@ namespace UnityEngine
     /// <summary>Axis-aligned: the transform's rotation is not applied to the box.</summary>
     public class BoxCollider2D : Collider2D
     {
-        public Vector2 size = Vector2.one;
+        public Vector2 size = new Vector2(1f, 1f);
 
         internal Vector2 HalfSize
         {
@@ -111,8 +111,6 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics2D
@@ -303,7 +301,7 @@ namespace UnityEngine
             for (float t = 0f; t <= distance; t += step)
             {
                 Collider2D hit = OverlapCircle(origin + dir * t, 1e-4f, layerMask);
-                if (hit != null) return new RaycastHit2D { collider = hit, point = origin + dir * t, distance = t };
+                if (hit != null) return new RaycastHit2D { collider = hit };
             }
             return default;
         }
