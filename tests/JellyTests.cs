@@ -45,6 +45,14 @@ public class JellyTests : GameTest
         Assert.All(bones.Take(8), b => Assert.Equal(5.8f, Rb(b).linearVelocity.y, 0.05f));
     }
 
+    [Fact] // Jelly.PlaySound
+    public void PlaySoundPlaysTheJellyClip()
+    {
+        Play();
+        Player.PlaySound();
+        Assert.Equal(1, Count("audio: jelly"));
+    }
+
     [Fact] // rule: jump only when grounded
     public void NoJumpInTheAir()
     {
