@@ -36,14 +36,20 @@ namespace UnityEngine
             return to * t + from * (1f - t);
         }
 
+        // How much of a critically damped spring's offset is left after this frame.
+        internal static float SpringDecay(ref float smoothTime, out float omega)
+        {
+            smoothTime = Max(0.0001f, smoothTime);
+            omega = 2f / smoothTime;
+            float x = omega * Time.deltaTime;
+            return 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+        }
+
         // Critically damped spring toward target, its speed capped at maxSpeed.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
         {
             float dt = Time.deltaTime;
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * dt;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            float exp = SpringDecay(ref smoothTime, out float omega);
             float change = current - target;
             float originalTo = target;
             float maxChange = maxSpeed * smoothTime;
@@ -55,7 +61,7 @@ namespace UnityEngine
             if (originalTo - current > 0f == output > originalTo)
             {
                 output = originalTo;
-                currentVelocity = dt > 0f ? (output - originalTo) / dt : 0f;
+                currentVelocity = 0f;
             }
             return output;
         }
@@ -126,10 +132,7 @@ namespace UnityEngine
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed)
         {
             float dt = Time.deltaTime;
-            smoothTime = Mathf.Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * dt;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
+            float exp = Mathf.SpringDecay(ref smoothTime, out float omega);
             Vector3 change = current - target;
             Vector3 originalTo = target;
             float maxChange = maxSpeed * smoothTime;
