@@ -121,6 +121,13 @@ public class CookieEnemy : MonoBehaviour
         });
     }
 
+    private void OnDestroy()
+    {
+        // The endless hit tween and this renderer's own material copy go with the enemy.
+        hitTweener?.Kill();
+        if (_effectsMaterial != null) Destroy(_effectsMaterial);
+    }
+
     void FixedUpdate()
     {
         Patrol();

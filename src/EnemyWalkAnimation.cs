@@ -28,6 +28,8 @@ public class EnemyWalkAnimation : MonoBehaviour
     {
         // Останавливаем предыдущие анимации если есть
         walkSequence?.Kill();
+        leftLeg.localRotation = Quaternion.identity;
+        rightLeg.localRotation = Quaternion.identity;
 
         // Создаём sequence для ходьбы (pingpong)
         walkSequence = DOTween.Sequence();

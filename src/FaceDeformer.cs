@@ -39,6 +39,8 @@ public class FaceDeformer : MonoBehaviour {
     private BoneWeight[] boneWeights;
     private Matrix4x4[] bindPoses;
     private Transform[] bones;
+    // Corner local positions (TL, TR, BL, BR) when the face was built; offsets are added to these.
+    private Vector3[] cornerRestPositions = new Vector3[4];
 
     private void Awake() {
         // SpriteRendererが付いていたら非表示にする（MeshDeformと共存不可）
@@ -190,7 +192,19 @@ public class FaceDeformer : MonoBehaviour {
 
         // --- Build bones array: [head, jaw, cornerTL, cornerTR, cornerBL, cornerBR] ---
         BuildBonesArray();
+        Transform[] corners = { cornerTL, cornerTR, cornerBL, cornerBR };
+        for (int ci = 0; ci < corners.Length; ci++) {
+            if (corners[ci] != null) cornerRestPositions[ci] = corners[ci].localPosition;
+        }
 
+        // The previous mesh is released before a rebuild replaces it.
+        if (mesh != null) {
+            if (Application.isPlaying) {
+                Destroy(mesh);
+            } else {
+                DestroyImmediate(mesh);
+            }
+        }
         mesh = new Mesh();
         mesh.name = "Face Mesh";
         mesh.vertices = vertices;
@@ -259,9 +273,9 @@ public class FaceDeformer : MonoBehaviour {
     private BoneWeight CalculateBoneWeight(float u, float v) {
         BoneWeight w = new BoneWeight();
 
-        // Only jawBone and cornerTL are checked. The weights assume the full layout [head, jaw,
-        // TL, TR, BL, BR], so if any other bone is missing, the indices point to the wrong bone or
-        // go past the end of the array, and LateUpdate drops those indices.
+        // Only jawBone and cornerTL are checked. The corner weights assume all four corners, so if
+        // TR, BL or BR is missing, the indices point to the wrong bone or go past the end of the
+        // array, and LateUpdate drops those indices.
         if (jawBone == null && cornerTL == null) {
             // No deformation bones at all: fully head-bound
             w.boneIndex0 = 0;
@@ -336,16 +350,17 @@ public class FaceDeformer : MonoBehaviour {
         w.boneIndex0 = 0; // headBone
         w.weight0 = (1f - jawWeight) * internalWeight;
 
-        int ji = 1;
+        // Without a jaw the jaw weight is 0 and the corners follow the head in the packed array.
+        int ji = jawBone != null ? 1 : 0;
         w.boneIndex1 = ji;
         w.weight1 = jawWeight * internalWeight;
 
-        // Corner indices are offset by 2 to skip the head and jaw in the bones array.
-        int ci1 = 2 + cornerOrder[0];
+        // Corner indices skip the head and the jaw (when there is one) in the bones array.
+        int ci1 = ji + 1 + cornerOrder[0];
         w.boneIndex2 = ci1;
         w.weight2 = (corner1Weight / totalCornerWeight) * cornerInfluence;
 
-        int ci2 = 2 + cornerOrder[1];
+        int ci2 = ji + 1 + cornerOrder[1];
         w.boneIndex3 = ci2;
         w.weight3 = (corner2Weight / totalCornerWeight) * cornerInfluence;
 
@@ -459,10 +474,9 @@ public class FaceDeformer : MonoBehaviour {
             _ => null
         };
         if (corner != null) {
-            // The offset replaces the bone's local position outright. AutoSetupBones places the
-            // corners at ±0.12, so an offset of zero moves a corner to its parent's origin rather
-            // than back to that placement.
-            corner.localPosition = new Vector3(offset.x, offset.y, 0f);
+            // The offset is added to the corner's position when the face was built, so an offset
+            // of zero puts the corner back where it was.
+            corner.localPosition = cornerRestPositions[cornerIndex] + new Vector3(offset.x, offset.y, 0f);
         }
     }
 

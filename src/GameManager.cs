@@ -87,10 +87,7 @@ public class GameManager : MonoBehaviour
 
     public void RestartLevel()
     {
-        if (Instance.gameData.data.currentLevelID == 0)
-        {
-            LoadScene(TagManager.TAG_GAME_SCENE);
-        }
+        LoadScene(TagManager.TAG_GAME_SCENE);
     }
 
     public void LoadScene(string sceneName, float duration = 0.1f)

@@ -137,7 +137,8 @@ public class Hero : MonoBehaviour
         // level is won or out of arrows.
         if (bone3 == null || arrowTransform == null) return;
 
-        if (GameManager.Instance.gameController.levelCompleted) return;
+        // An aim already held still ends in Fire on release.
+        if (GameManager.Instance.gameController.levelCompleted && !isAiming) return;
         if (GameManager.Instance.gameController.noArrows) return;
 
         // Клик начала прицеливания

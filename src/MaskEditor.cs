@@ -320,9 +320,9 @@ public class MaskEditor : MonoBehaviour
 		Vector2 photoMax = GetPhotoMax();
 		
 		// Clamps to the photo after the size limit, so at a photo edge the size can drop below
-		// minSize.
-		if (newRect.x < photoMin.x) newRect.x = photoMin.x;
-		if (newRect.y < photoMin.y) newRect.y = photoMin.y;
+		// minSize. Clamping a left or bottom edge keeps the opposite edge where it is.
+		if (newRect.x < photoMin.x) newRect.xMin = photoMin.x;
+		if (newRect.y < photoMin.y) newRect.yMin = photoMin.y;
 		if (newRect.x + newRect.width > photoMax.x) newRect.width = photoMax.x - newRect.x;
 		if (newRect.y + newRect.height > photoMax.y) newRect.height = photoMax.y - newRect.y;
 

@@ -79,11 +79,12 @@ public class NoArrowsWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Each time the buttons are shown another listener is added, so a reused window calls
-    /// StartGame once per showing.
+    /// The listener is removed before it is added, so a reused window calls StartGame once per
+    /// click.
     /// </summary>
     void InitButtons()
     {       
+        btRestart.onClick.RemoveListener(NextLevel);
         btRestart.onClick.AddListener(NextLevel);
     }   
 

@@ -79,14 +79,13 @@ public class ToastMessage : MonoBehaviour
 
     void Hide()
     {
-        // hideTwin is cleared when the 3 s wait ends, so after that point a new toast no longer
-        // waits.
+        // hideTwin is cleared when the fade-out ends, so until then a new toast waits.
         hideTwin = DOVirtual.DelayedCall(3, () =>
         {
-            hideTwin = null;
             canvasGroup.DOFade(0, 0.4f)
                 .OnComplete(() =>
                 {
+                    hideTwin = null;
                     MoveOff();
 
                 });

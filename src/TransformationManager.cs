@@ -179,6 +179,9 @@ public class TransformationManager : MonoBehaviour
 
     public void TransformBackToNormal()
     {
+        // A transform still in progress (crumb time ran out while entering) is cancelled, so only
+        // one character is created.
+        StopAllCoroutines();
         StartCoroutine(TransformRoutine(normalJellyPrefab, 0, false));
     }
 

@@ -66,10 +66,12 @@ public class VictoryWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// A listener is added on every showing, so repeated showings stack calls to StartGame.
+    /// The listener is removed before it is added, so repeated showings call StartGame once per
+    /// click.
     /// </summary>
     void InitButtons()
     {       
+        btNextLevel.onClick.RemoveListener(NextLevel);
         btNextLevel.onClick.AddListener(NextLevel);
     }   
 

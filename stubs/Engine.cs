@@ -209,6 +209,7 @@ namespace UnityEngine
                 DestroyComponent(comp, comp.gameObject.activeInHierarchy);
                 comp.gameObject.components.Remove(comp);
             }
+            else if (!(obj is Transform)) obj.destroyed = true; // an asset: a mesh, a material
         }
 
         static void DestroyComponent(Component c, bool active)
@@ -261,6 +262,8 @@ namespace UnityEngine
             if (Step(co)) coroutines.Add(co);
             return co;
         }
+
+        internal static void StopCoroutines(MonoBehaviour owner) => coroutines.RemoveAll(co => co.owner == owner);
 
         // Advances the routine to its next yield; false when it has ended.
         static bool Step(Coroutine co)

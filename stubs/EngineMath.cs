@@ -316,8 +316,9 @@ namespace UnityEngine
 
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-        public float xMin => x;
-        public float yMin => y;
+        /// <summary>Setting a min edge keeps the max edge where it is.</summary>
+        public float xMin { get => x; set { width += x - value; x = value; } }
+        public float yMin { get => y; set { height += y - value; y = value; } }
         public float xMax => x + width;
         public float yMax => y + height;
 

@@ -177,7 +177,12 @@ public class BowTests : GameTest
         Assert.NotNull(Find("LoseWindow"));
 
         GameController before = Game;
-        Run("wait 1.5\nclick RestartButton\nwait 0.1");
+        Run("wait 1.5");
+        Find("LoseWindow").GetComponent<NoArrowsWindow>().Show(); // shown again: one listener still
+        Run("wait 1.5");
+        var restart = Find("RestartButton").GetComponent<Button>().onClick;
+        Assert.Single(Field<System.Collections.IList>(restart, "listeners"));
+        Run("click RestartButton\nwait 0.1");
         Assert.Equal(TagManager.TAG_GAME_SCENE, SceneManager.GetActiveScene().name);
         Assert.NotSame(before, Game);
         Assert.Null(Find("LoseWindow"));

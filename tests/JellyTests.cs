@@ -173,6 +173,12 @@ public class JellyTests : GameTest
         Run("wait 0.5");
         Assert.False(Tm.IsCrumbMode());
         Assert.Equal(0f, Crumb());
+
+        Run("wait 2");
+        Scenes.Set(Tm, "hasCrumbModeTime", 0.1f); // less than the 0.2 s transform
+        Run("key E\nwait 0.5");
+        Assert.False(Tm.IsCrumbMode());
+        Assert.Equal("Jelly(Clone)", Assert.Single(Find("Player").GetComponentsInChildren<Jelly>()).name);
     }
 
     [Fact] // job 22

@@ -142,6 +142,10 @@ public class MenuTests : GameTest
         Assert.Equal(300, r.yMax, 2);
 
         editor = Menu();
+        Run("drag 590 270 100 50"); // BL past the photo's bottom left: top and right edges stay
+        IsRect(-400, -300, 760, 560, editor.GetMaskRect());
+
+        editor = Menu();
         Run("drag 960 540 1500 100");
         IsRect(-320, -300, 720, 520, editor.GetMaskRect());
     }
@@ -207,12 +211,11 @@ public class MenuTests : GameTest
         Assert.NotEqual(-0.5f, mesh.vertices[72].x, 3);
         Input.SetKey(KeyCode.K, false);
         Engine.Frame();
+        Assert.Equal(-0.5f, mesh.vertices[72].x, 3); // corners back at rest
+        Assert.Equal(0.5f, mesh.vertices[72].y, 3);
 
         face.SetJawAngle(30);
-        face.SetCornerOffset(0, new Vector2(0.1f, 0.2f));
-        face.SetCornerOffset(1, new Vector2(0.12f, 0.12f));
-        face.SetCornerOffset(2, new Vector2(-0.12f, -0.12f));
-        face.SetCornerOffset(3, new Vector2(0.12f, -0.12f));
+        face.SetCornerOffset(0, new Vector2(0.22f, 0.08f));
         Engine.Frame();
         // Jaw weight 0.912 at the chin, the rest on BL/BR; TL takes 0.3 at its own vertex.
         Assert.Equal(0.1824f, mesh.vertices[4].x, 3);
@@ -221,6 +224,18 @@ public class MenuTests : GameTest
         Assert.Equal(0.524f, mesh.vertices[72].y, 3);
         Assert.Equal(0.5f, mesh.vertices[80].x, 3);
         Assert.Equal(0.5f, mesh.vertices[80].y, 3);
+
+        // Head and four corners, no jaw: each corner vertex follows its own corner, with full weight.
+        face.SetJawAngle(0);
+        face.SetCornerOffset(0, Vector2.zero);
+        face.jawBone = null;
+        face.BuildFace();
+        face.SetCornerOffset(0, new Vector2(0.22f, 0.08f));
+        Engine.Frame();
+        mesh = face.GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(-0.434f, mesh.vertices[72].x, 3);
+        Assert.Equal(0.5f, mesh.vertices[8].x, 3); // bottom right
+        Assert.Equal(-0.5f, mesh.vertices[8].y, 3);
     }
 
     [Fact]
@@ -412,7 +427,7 @@ public class ProgressMenuTests : GameTest
     }
 
     [Fact]
-    public void LevelData_FirstOfIdOrNull_RestartOnlyOnLevelZero_LoadSceneDelay()
+    public void LevelData_FirstOfIdOrNull_RestartReloads_LoadSceneDelay()
     {
         Start(TagManager.TAG_LOADING_SCENE);
         Engine.Frame();
@@ -423,13 +438,9 @@ public class ProgressMenuTests : GameTest
         gm.levels = gm.levels.Append(duplicate).ToArray();
         Assert.Same(gm.levels[0], gm.GetLevelDataByID(1));
 
-        gm.gameData.data.currentLevelID = 1;
+        Engine.Run(0.3f); // the menu is open
+        gm.gameData.data.currentLevelID = 2;
         gm.RestartLevel();
-        Engine.Run(0.3f);
-        Assert.Equal(TagManager.TAG_LOAD_PHOTO_SCENE, Scene);
-        gm.gameData.data.currentLevelID = 0;
-        gm.RestartLevel();
-        gm.gameData.data.currentLevelID = 1;
         Engine.Run(0.06f);
         Assert.Equal(TagManager.TAG_LOAD_PHOTO_SCENE, Scene);
         Engine.Run(0.06f);
