@@ -184,7 +184,7 @@ namespace UnityEngine
                 else if (b.awoken && b.enabledValue)
                 {
                     Send(b, "OnDisable");
-                    coroutines.RemoveAll(co => co.owner == b);
+                    StopCoroutines(b);
                 }
             }
             foreach (Transform child in go.transform.children.ToArray()) ActivationChanged(child.gameObject, nowActive);
@@ -218,7 +218,7 @@ namespace UnityEngine
             {
                 if (active && b.enabledValue) Send(b, "OnDisable");
                 Send(b, "OnDestroy");
-                coroutines.RemoveAll(co => co.owner == b);
+                StopCoroutines(b);
             }
             c.destroyed = true;
         }
@@ -263,7 +263,7 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner) => coroutines.RemoveAll(co => co.owner == owner);
+        internal static void StopCoroutines(Behaviour owner) => coroutines.RemoveAll(co => co.owner == owner);
 
         // Advances the routine to its next yield; false when it has ended.
         static bool Step(Coroutine co)
