@@ -171,7 +171,6 @@ namespace UnityEngine
 
         internal static void ActivationChanged(GameObject go, bool nowActive)
         {
-            if (!go.activeSelf) return;
             foreach (Component c in go.components.ToArray())
             {
                 if (!(c is Behaviour b) || b.destroyed) continue;
@@ -187,7 +186,9 @@ namespace UnityEngine
                     StopCoroutines(b);
                 }
             }
-            foreach (Transform child in go.transform.children.ToArray()) ActivationChanged(child.gameObject, nowActive);
+            // A child that is inactive itself stays inactive either way.
+            foreach (Transform child in go.transform.children.ToArray())
+                if (child.gameObject.activeSelf) ActivationChanged(child.gameObject, nowActive);
         }
 
         internal static void ScheduleDestroy(Object obj, float delay) => destroyQueue.Add((obj, Time.time + delay));
