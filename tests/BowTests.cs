@@ -23,7 +23,6 @@ public class BowTests : GameTest
 
     static GameController Game => GameManager.Instance.gameController;
     static GameDataStorage Data => GameManager.Instance.gameData;
-    int Count(string part) => Output.Split('\n').Count(l => l.Trim() == part);
 
     int SavedLevel()
     {
@@ -183,7 +182,7 @@ public class BowTests : GameTest
         var restart = Find("RestartButton").GetComponent<Button>().onClick;
         Assert.Single(Field<System.Collections.IList>(restart, "listeners"));
         Run("click RestartButton\nwait 0.1");
-        Assert.Equal(TagManager.TAG_GAME_SCENE, SceneManager.GetActiveScene().name);
+        Assert.Equal(TagManager.TAG_GAME_SCENE, Scene);
         Assert.NotSame(before, Game);
         Assert.Null(Find("LoseWindow"));
         Assert.Equal(0, Game.arrowsUsed);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -26,6 +28,12 @@ public abstract class GameTest : IDisposable
 
     /// <summary>All the game printed so far.</summary>
     protected string Output => output.ToString();
+
+    /// <summary>How many printed lines are this line, spaces trimmed.</summary>
+    protected int Count(string line) => Output.Split('\n').Count(l => l.Trim() == line);
+
+    protected static string Scene => SceneManager.GetActiveScene().name;
+    protected static string Label(string name) => Find(name).GetComponent<TextMeshProUGUI>().text;
 
     protected void Start(string scene = Scenes.Splash) => Host.Start(Dir, scene);
 

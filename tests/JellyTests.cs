@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using TigerForge;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,11 +18,9 @@ public class JellyTests : GameTest
     static Jelly Player => Tm.CurrentPlayer();
     static Rigidbody2D Rb(Transform t) => t.GetComponent<Rigidbody2D>();
     static Collider2D Col(Transform t) => t.GetComponent<Collider2D>();
-    static string Label(string name) => Find(name).GetComponent<TextMeshProUGUI>().text;
     static float Angle(Transform t) => t.eulerAngles.z > 180 ? t.eulerAngles.z - 360 : t.eulerAngles.z;
     static float Crumb() => float.Parse(Label("CrumbLabel").TrimEnd('c'), CultureInfo.CurrentCulture);
     static bool Near(Vector3 a, Vector3 b) => (a - b).magnitude < 0.01f;
-    int Count(string line) => Output.Split('\n').Count(l => l.Trim() == line);
 
     void Play() => StartIn(TagManager.TAG_GAME_SCENE);
 

@@ -14,8 +14,6 @@ using Xunit;
 /// <summary>Jobs 1-9 and 17: splash, loading, the photo menu (load, frame, cut), faces, menu buttons.</summary>
 public class MenuTests : GameTest
 {
-    static string Scene => SceneManager.GetActiveScene().name;
-    static string Label(string name) => Find(name).GetComponent<TextMeshProUGUI>().text;
 
     /// <summary>A PNG whose pixel (x, y) has red x/255 and green y/255 (bottom row first).</summary>
     string Png(int w, int h)
@@ -267,8 +265,6 @@ public class MenuTests : GameTest
 /// <summary>Jobs 29, 30, 35, 36: progress saving, language, Print, level data and scene loads.</summary>
 public class ProgressMenuTests : GameTest
 {
-    static string Scene => SceneManager.GetActiveScene().name;
-
     string Secret()
     {
         Start(TagManager.TAG_LOADING_SCENE);
@@ -390,7 +386,7 @@ public class ProgressMenuTests : GameTest
         Start(TagManager.TAG_LOADING_SCENE);
         Engine.Frame();
         Assert.Equal(LiteLocalization.Lang.EN, LiteLocalization.GetLang());
-        Assert.Equal("Loading...", Find("LoadingLabel").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal("Loading...", Label("LoadingLabel"));
     }
 
     [Fact]
