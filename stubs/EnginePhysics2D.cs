@@ -277,9 +277,12 @@ namespace UnityEngine
 
         static bool InMask(Collider2D c, int mask) => c.enabled && (mask & (1 << c.gameObject.layer)) != 0;
 
-        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask)
+        public static Collider2D OverlapCircle(Vector2 point, float radius, int layerMask) =>
+            FirstOverlap(Live<Collider2D>(), point, radius, layerMask);
+
+        static Collider2D FirstOverlap(List<Collider2D> colliders, Vector2 point, float radius, int layerMask)
         {
-            foreach (Collider2D c in Live<Collider2D>())
+            foreach (Collider2D c in colliders)
             {
                 if (!InMask(c, layerMask)) continue;
                 if (c is CircleCollider2D cc && Vector2.Distance(cc.Center, point) < cc.WorldRadius + radius) return c;
@@ -298,9 +301,10 @@ namespace UnityEngine
             // Marches the ray in small steps; the first collider containing a sample is the hit.
             Vector2 dir = direction.normalized;
             const float step = 0.01f;
+            List<Collider2D> colliders = Live<Collider2D>();
             for (float t = 0f; t <= distance; t += step)
             {
-                Collider2D hit = OverlapCircle(origin + dir * t, 1e-4f, layerMask);
+                Collider2D hit = FirstOverlap(colliders, origin + dir * t, 1e-4f, layerMask);
                 if (hit != null) return new RaycastHit2D { collider = hit };
             }
             return default;
