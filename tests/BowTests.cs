@@ -31,7 +31,7 @@ public class BowTests : GameTest
         return saved.data.currentLevelID;
     }
 
-    [Fact] // job 10
+    [Fact]
     public void LevelLoadBuildsTheSavedLevelWithItsCamera()
     {
         Start(TagManager.TAG_LOADING_SCENE);
@@ -49,7 +49,7 @@ public class BowTests : GameTest
         Assert.Equal(1f, camera.transform.position.y, 1);
     }
 
-    [Fact] // job 11
+    [Fact]
     public void HintShownOnFirstLevelAndHiddenOnFire()
     {
         StartLevel(1);
@@ -60,14 +60,14 @@ public class BowTests : GameTest
         Assert.Null(Find("HintPanel"));
     }
 
-    [Fact] // rule of job 11: only level index 0 shows the hint
+    [Fact] // only level index 0 shows the hint
     public void HintHiddenOnOtherLevelIndexes()
     {
         StartLevel(1, () => Object.FindAnyObjectByType<GameController>().levelIndex = 1);
         Assert.Null(Find("HintPanel"));
     }
 
-    [Fact] // job 12
+    [Fact]
     public void DragAimsAndReleaseFiresTheArrow()
     {
         StartLevel(1);
@@ -98,7 +98,7 @@ public class BowTests : GameTest
         Assert.Equal("4/5", Find("ArrowsLabel").GetComponent<Text>().text);
     }
 
-    [Fact] // job 13
+    [Fact]
     public void ArrowTurnsAlongItsFlightAndSticksInTheEnemy()
     {
         StartLevel(1);
@@ -117,7 +117,7 @@ public class BowTests : GameTest
         Assert.Equal(1, Count("audio: scream"));
     }
 
-    [Fact] // rule of job 13: contacts not tagged Enemy are ignored
+    [Fact] // contacts not tagged Enemy are ignored
     public void ArrowFliesThroughTheGround()
     {
         StartLevel(1);
@@ -129,7 +129,7 @@ public class BowTests : GameTest
         Assert.Equal(0, Count("audio: scream"));
     }
 
-    [Fact] // job 14
+    [Fact]
     public void KillsCountedOnceWinAdvancesSavesAndNextLoadsLevel2()
     {
         StartLevel(1);
@@ -148,7 +148,7 @@ public class BowTests : GameTest
         Assert.Equal(7.5f, Camera.main.orthographicSize);
     }
 
-    [Fact] // rules of job 14: past the last level → 2; no new aim once won
+    [Fact] // past the last level → 2; no new aim once won
     public void WinOnLastLevelWrapsToLevel2AndStopsAiming()
     {
         StartLevel(2);
@@ -163,7 +163,7 @@ public class BowTests : GameTest
         Assert.Equal(0, Game.arrowsUsed);
     }
 
-    [Fact] // job 15
+    [Fact]
     public void LastArrowShowsLoseWindowAfter4sAndRestartReloads()
     {
         StartLevel(1);
@@ -188,7 +188,7 @@ public class BowTests : GameTest
         Assert.Equal(0, Game.arrowsUsed);
     }
 
-    [Fact] // rules of job 15: no new aim once out of arrows; no lose window when won within the 4 s
+    [Fact] // no new aim once out of arrows; no lose window when won within the 4 s
     public void OutOfArrowsStopsAimingAndAWinCancelsTheLoseWindow()
     {
         StartLevel(2);
@@ -201,7 +201,7 @@ public class BowTests : GameTest
         Assert.Null(Find("LoseWindow"));
     }
 
-    [Fact] // job 16
+    [Fact]
     public void PauseStopsTimeAndResumeRunsItAgain()
     {
         StartLevel(1);
@@ -219,7 +219,7 @@ public class BowTests : GameTest
         Assert.True(centre.position.y < y - 0.1f);
     }
 
-    [Fact] // job 31
+    [Fact]
     public void MusicAndBowSoundsPlayAtTheirVolumes()
     {
         StartLevel(1, () =>

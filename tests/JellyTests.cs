@@ -30,7 +30,7 @@ public class JellyTests : GameTest
         Assert.True(done());
     }
 
-    [Fact] // job 18
+    [Fact]
     public void SpaceJumpsCentreFullPowerRimByFactor()
     {
         Play();
@@ -50,7 +50,7 @@ public class JellyTests : GameTest
         Assert.Equal(1, Count("audio: jelly"));
     }
 
-    [Fact] // rule: jump only when grounded
+    [Fact] // jump only when grounded
     public void NoJumpInTheAir()
     {
         Play();
@@ -59,7 +59,7 @@ public class JellyTests : GameTest
         Assert.True(Player.GetCenterBoneRB().linearVelocity.y < 0);
     }
 
-    [Fact] // job 19
+    [Fact]
     public void FallOnTheCookieKillsItAndGivesCrumbTime()
     {
         Play();
@@ -88,7 +88,7 @@ public class JellyTests : GameTest
         return hit;
     }
 
-    [Fact] // rule: a stomp needs a contact from above and a fall faster than 1
+    [Fact] // a stomp needs a contact from above and a fall faster than 1
     public void StompNeedsAFastFallFromAbove()
     {
         Play();
@@ -103,7 +103,7 @@ public class JellyTests : GameTest
         Assert.True(cookie.GetComponent<CookieEnemy>().die);
     }
 
-    [Fact] // job 20
+    [Fact]
     public void CookiePatrolsBetweenItsPointsAndFlipsAtEachTurn()
     {
         Play();
@@ -128,7 +128,7 @@ public class JellyTests : GameTest
         Assert.InRange(wrongWay, 0, 3); // at most the one step of each turn
     }
 
-    [Fact] // job 21
+    [Fact]
     public void KeyEturnsIntoACrumbAndBack()
     {
         Play();
@@ -157,7 +157,7 @@ public class JellyTests : GameTest
         Assert.Equal(before, Crumb());
     }
 
-    [Fact] // rules: no crumb mode without time; 2 s between switches; back at 0
+    [Fact] // no crumb mode without time; 2 s between switches; back at 0
     public void CrumbModeNeedsTimeAndWaitsBetweenSwitches()
     {
         Play();
@@ -178,7 +178,7 @@ public class JellyTests : GameTest
         Assert.Equal("Jelly(Clone)", Assert.Single(Find("Player").GetComponentsInChildren<Jelly>()).name);
     }
 
-    [Fact] // job 22
+    [Fact]
     public void CameraFollowsOutsideTheDeadZoneFasterWhenFarAndJumpsPast20()
     {
         Play();
@@ -203,7 +203,7 @@ public class JellyTests : GameTest
         Assert.Equal(centre.position.y, cam.position.y, 0.001f);
     }
 
-    [Fact] // job 23, with the 30° limit
+    [Fact]
     public void HoldingAorDTiltsTheCameraUpTo30AndTurnsGravity()
     {
         Play();
@@ -219,7 +219,7 @@ public class JellyTests : GameTest
         Assert.Equal(0f, Physics2D.gravity.x, 0.01f);
     }
 
-    [Fact] // job 24
+    [Fact]
     public void CameraZoomsOutWithSpeedBackToDefaultAndSetZoomEases()
     {
         Play();
@@ -241,7 +241,7 @@ public class JellyTests : GameTest
         Assert.Equal(9f, cam.orthographicSize, 0.01f);
     }
 
-    [Fact] // job 25
+    [Fact]
     public void StarIsCountedRisesVanishesAndRefreshesArrows()
     {
         Play();
@@ -261,7 +261,7 @@ public class JellyTests : GameTest
         Assert.Equal("5/5", Find("ArrowsLabel").GetComponent<Text>().text);
     }
 
-    [Fact] // job 26
+    [Fact]
     public void DoorFreezesTheJellyAndCompletesTheLevel()
     {
         Play();
@@ -275,7 +275,7 @@ public class JellyTests : GameTest
         Assert.Equal(at, bones[8].position);
     }
 
-    [Fact] // rules: a star counts once, the door fires once, both only for the player
+    [Fact] // a star counts once, the door fires once, both only for the player
     public void StarAndDoorTakeOnlyThePlayerOnce()
     {
         Play();
@@ -291,7 +291,7 @@ public class JellyTests : GameTest
         Assert.Equal(1, Count("OnLevelCompleted!"));
     }
 
-    [Fact] // job 27
+    [Fact]
     public void TutorTriggerSetsTheStepAndTheHelperShowsItsText()
     {
         Play(); // the jelly starts inside TutorCookie (step 2)
@@ -299,7 +299,7 @@ public class JellyTests : GameTest
         Assert.Equal(LiteLocalization.Tutor(2), Label("HelperLabel"));
     }
 
-    [Fact] // rules: a trigger sets its step once; index -1 and HIDE_TUTOR hide the helper
+    [Fact] // a trigger sets its step once; index -1 and HIDE_TUTOR hide the helper
     public void TutorStepOnceAndHiddenByMinusOneOrHideTutor()
     {
         Play();
@@ -315,7 +315,7 @@ public class JellyTests : GameTest
         Assert.Null(Find("HelperLabel"));
     }
 
-    [Fact] // job 28
+    [Fact]
     public void ToastSlidesInAndHidesAfter3s()
     {
         Play();
@@ -332,7 +332,7 @@ public class JellyTests : GameTest
         Assert.True(Near(Find("ToastOff").transform.position, toast.position));
     }
 
-    [Fact] // rule: a second toast waits for the first
+    [Fact] // a second toast waits for the first
     public void SecondToastWaitsForTheFirst()
     {
         Play();
@@ -347,7 +347,7 @@ public class JellyTests : GameTest
         Assert.Equal(1f, Find("Toast").GetComponent<CanvasGroup>().alpha);
     }
 
-    [Fact] // job 32
+    [Fact]
     public void EnemyLegsSwingEndlesslyUntilStopWalking()
     {
         Play();
@@ -368,7 +368,7 @@ public class JellyTests : GameTest
         Assert.Equal(0f, Angle(right), 0.001f);
     }
 
-    [Fact] // job 33
+    [Fact]
     public void SoftBodyToolsBuildSpringsHingesFreezeAndContinuousBodies()
     {
         Play();
@@ -405,7 +405,7 @@ public class JellyTests : GameTest
         public void MyOnTriggerEnter2D(Collider2D other, GameObject sender) => heard.Add(other.tag + " in " + sender.name);
     }
 
-    [Fact] // job 34
+    [Fact]
     public void BoneCollisionsAndTriggersReachTheListenerSetInCode()
     {
         Play();

@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 1-9 and 17: splash, loading, the photo menu (load, frame, cut), faces, menu buttons.</summary>
+/// <summary>Splash, loading, the photo menu (load, frame, cut), faces, menu buttons.</summary>
 public class MenuTests : GameTest
 {
 
@@ -262,7 +262,7 @@ public class MenuTests : GameTest
     }
 }
 
-/// <summary>Jobs 29, 30, 35, 36: progress saving, language, Print, level data and scene loads.</summary>
+/// <summary>Progress saving, language, Print, level data and scene loads.</summary>
 public class ProgressMenuTests : GameTest
 {
     string Secret()
