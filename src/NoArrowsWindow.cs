@@ -84,11 +84,11 @@ public class NoArrowsWindow : MonoBehaviour
     /// </summary>
     void InitButtons()
     {       
-        btRestart.onClick.RemoveListener(NextLevel);
-        btRestart.onClick.AddListener(NextLevel);
+        btRestart.onClick.RemoveListener(RestartLevel);
+        btRestart.onClick.AddListener(RestartLevel);
     }   
 
-    void NextLevel()
+    void RestartLevel()
     {
         GameManager.Instance.StartGame(true);
     }

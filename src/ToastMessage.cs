@@ -15,7 +15,7 @@ public class ToastMessage : MonoBehaviour
     TextMeshProUGUI toastText;
     CanvasGroup canvasGroup;
 
-    Tween hideTwin;
+    Tween hideTween;
 
     void Start()
     {
@@ -57,9 +57,9 @@ public class ToastMessage : MonoBehaviour
     private void Show(string message)
     {
         // A toast is still visible: finish its hide at once, then show the new one after 0.5 s.
-        if (hideTwin != null)
+        if (hideTween != null)
         {
-            hideTwin.Complete(true);
+            hideTween.Complete(true);
 
             DOVirtual.DelayedCall(0.5f, () =>
             {
@@ -79,13 +79,13 @@ public class ToastMessage : MonoBehaviour
 
     void Hide()
     {
-        // hideTwin is cleared when the fade-out ends, so until then a new toast waits.
-        hideTwin = DOVirtual.DelayedCall(3, () =>
+        // hideTween is cleared when the fade-out ends, so until then a new toast waits.
+        hideTween = DOVirtual.DelayedCall(3, () =>
         {
             canvasGroup.DOFade(0, 0.4f)
                 .OnComplete(() =>
                 {
-                    hideTwin = null;
+                    hideTween = null;
                     MoveOff();
 
                 });

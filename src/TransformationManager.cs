@@ -253,10 +253,10 @@ public class TransformationManager : MonoBehaviour
         if (currentCharacter == null) return;
 
         Transform playerTransform = currentCharacter.GetCenterBoneTransform();
-        // This is the offset from camera to player, not a world position.
-        Vector3 targetPosition = playerTransform.position - cameraTransform.position;
-        targetPosition.z = 0; // работаем только в 2D
-        float distanceToTarget = targetPosition.magnitude;
+        // The offset from the camera to the player.
+        Vector3 playerOffset = playerTransform.position - cameraTransform.position;
+        playerOffset.z = 0; // работаем только в 2D
+        float distanceToTarget = playerOffset.magnitude;
 
         // Проверяем не слишком ли далеко цель (телепорт)
         if (distanceToTarget > teleportDistance)
@@ -281,17 +281,17 @@ public class TransformationManager : MonoBehaviour
         Vector3 moveVector = Vector3.zero;
 
         // Горизонтальная мёртвая зона
-        if (Mathf.Abs(targetPosition.x) > deadZone.x)
+        if (Mathf.Abs(playerOffset.x) > deadZone.x)
         {
             // Moves only by the amount past the zone edge. With an offset x of 3 and a zone of 1,
             // the camera shifts 2.
-            moveVector.x = targetPosition.x - Mathf.Sign(targetPosition.x) * deadZone.x;
+            moveVector.x = playerOffset.x - Mathf.Sign(playerOffset.x) * deadZone.x;
         }
 
         // Вертикальная мёртвая зона
-        if (Mathf.Abs(targetPosition.y) > deadZone.y)
+        if (Mathf.Abs(playerOffset.y) > deadZone.y)
         {
-            moveVector.y = targetPosition.y - Mathf.Sign(targetPosition.y) * deadZone.y;
+            moveVector.y = playerOffset.y - Mathf.Sign(playerOffset.y) * deadZone.y;
         }
 
         if (moveVector != Vector3.zero)
