@@ -71,7 +71,6 @@ public class DynamicCameraZoom : MonoBehaviour
 
         if (jelly != null)
         {
-            jelly.GetCenterPos();
             Transform[] bones = jelly.GetBones();
 
             if (bones != null && bones.Length != 0)

@@ -356,12 +356,10 @@ public class FaceDeformer : MonoBehaviour {
         w.weight1 = jawWeight * internalWeight;
 
         // Corner indices skip the head and the jaw (when there is one) in the bones array.
-        int ci1 = ji + 1 + cornerOrder[0];
-        w.boneIndex2 = ci1;
+        w.boneIndex2 = ji + 1 + cornerOrder[0];
         w.weight2 = (corner1Weight / totalCornerWeight) * cornerInfluence;
 
-        int ci2 = ji + 1 + cornerOrder[1];
-        w.boneIndex3 = ci2;
+        w.boneIndex3 = ji + 1 + cornerOrder[1];
         w.weight3 = (corner2Weight / totalCornerWeight) * cornerInfluence;
 
         return w;

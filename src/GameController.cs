@@ -148,9 +148,7 @@ public class GameController : MonoBehaviour
         levelCompleted = true;
         Debug.Log("OnLevelCompleted!");
 
-        int stars = starsCollected;
-
-        winWindow.Show(stars);
+        winWindow.Show(starsCollected);
     }
 
     public void NoArrows()

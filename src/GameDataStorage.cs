@@ -78,8 +78,7 @@ public class GameDataStorage
     public void NextLevel()
     {
         data.currentLevelID++;
-        int newLevel = data.currentLevelID;
-        if (GameManager.Instance.GetLevelDataByID(newLevel) == null)
+        if (GameManager.Instance.GetLevelDataByID(data.currentLevelID) == null)
             data.currentLevelID = 2;
     }
 
@@ -115,11 +114,9 @@ public class GameDataStorage
     {
         data.score += pointsAdd;
 
-        int curHighscore = data.highscore;
-        int curScore = data.score;
-        if (curScore > curHighscore)
+        if (data.score > data.highscore)
         {
-            data.highscore = curScore;
+            data.highscore = data.score;
             EventManager.EmitEvent(EventManager.UPDATE_HIGHSCORE_TEXT_UI);
         }
     }

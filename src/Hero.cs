@@ -217,7 +217,7 @@ public class Hero : MonoBehaviour
     void UpdateAim()
     {
         // Вертикаль - поворот руки
-        Vector2 currentScreenPos = (Vector2)Input.mousePosition;
+        Vector2 currentScreenPos = Input.mousePosition;
         Vector2 delta = currentScreenPos - startScreenPos;
 
         // Вверх-вниз: угол поворота руки
@@ -242,15 +242,15 @@ public class Hero : MonoBehaviour
 
         Vector2 startPos;
         if (arrowTip != null)
-            startPos = (Vector2)arrowTip.position;
+            startPos = arrowTip.position;
         else if (currentArrow != null)
-            startPos = (Vector2)currentArrow.transform.position;
+            startPos = currentArrow.transform.position;
         else
-            startPos = (Vector2)arrowTransform.position;
+            startPos = arrowTransform.position;
 
         // Uses the same direction and power that Fire applies, so the preview matches the launch
         // as long as the Rigidbody2D gravityScale is 1.
-        Vector2 initialVelocity = (Vector2)(currentArrow != null ? currentArrow.transform.right : arrowTransform.right) * currentPower;
+        Vector2 initialVelocity = (currentArrow != null ? currentArrow.transform.right : arrowTransform.right) * currentPower;
         Vector2 gravity = Physics2D.gravity;
 
         Vector3[] points = new Vector3[trajectorySteps];

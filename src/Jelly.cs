@@ -315,9 +315,7 @@ public class Jelly : MonoBehaviour , IOnCollisionEnter2D
             groundedTimer -= Time.deltaTime;
         }
         
-        bool isGrounded = groundedTimer > 0;
-
-        return isGrounded;
+        return groundedTimer > 0;
     }
 
     /// <summary>

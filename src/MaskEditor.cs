@@ -122,7 +122,7 @@ public class MaskEditor : MonoBehaviour
 
 		// ========== МАСКА ==========
 		GameObject maskGO = new GameObject("MaskAreaVisual");
-		maskGO.layer = LayerMask.NameToLayer("UI");
+		maskGO.layer = LayerMask.NameToLayer(TagManager.LAYER_UI);
 		maskGO.transform.SetParent(overlayParent, false);
 		// Takes the overlay's sibling index, so this stencil-writing image draws just before the
 		// hole overlay, which can then cut the hole.
@@ -143,10 +143,10 @@ public class MaskEditor : MonoBehaviour
 		// ========== УГЛОВЫЕ РУЧКИ ==========
 		string[] cornerNames = {"TL", "TR", "BR", "BL"};
 
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < cornerNames.Length; i++)
 		{
 			GameObject handleGO = new GameObject("Handle_" + cornerNames[i]);
-			handleGO.layer = LayerMask.NameToLayer("UI");
+			handleGO.layer = LayerMask.NameToLayer(TagManager.LAYER_UI);
 			handleGO.transform.SetParent(overlayParent, false);
 			// Handles and the drag area go last so they render over the mask and get raycasts
 			// first. The drag area is added after the handles and so lies above them where they
@@ -173,7 +173,7 @@ public class MaskEditor : MonoBehaviour
 
 		// ========== ОБЛАСТЬ ДЛЯ ПЕРЕТАСКИВАНИЯ ==========
 		GameObject dragGO = new GameObject("MaskDrag");
-		dragGO.layer = LayerMask.NameToLayer("UI");
+		dragGO.layer = LayerMask.NameToLayer(TagManager.LAYER_UI);
 		dragGO.transform.SetParent(overlayParent, false);
 		dragGO.transform.SetAsLastSibling();
 

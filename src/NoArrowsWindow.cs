@@ -36,12 +36,11 @@ public class NoArrowsWindow : MonoBehaviour
         starsPanel.DOAnchorPosY(starsPanelStartY, 0.01f);
 
         block.gameObject.SetActive(true);
-        var img = block.GetComponent<Image>();
-        Color curColor = img.color;
+        Color curColor = block.color;
         // The target colour is captured before the alpha is set to 0, so the fade ends at the
         // blocker's configured colour.
-        img.color = curColor.SetAlpha(0);
-        img.DOColor(curColor, 1f).onComplete = () =>
+        block.color = curColor.SetAlpha(0);
+        block.DOColor(curColor, 1f).onComplete = () =>
         {           
             gameObject.SetActive(true);
             MoveCongrats();

@@ -39,10 +39,9 @@ public class VictoryWindow : MonoBehaviour
         starsPanel.DOAnchorPosY(starsPanelStartY, 0.01f);
 
         block.gameObject.SetActive(true);
-        var img = block.GetComponent<Image>();
-        Color curColor = img.color;
-        img.color = curColor.SetAlpha(0);
-        img.DOColor(curColor, 1f).onComplete = () =>
+        Color curColor = block.color;
+        block.color = curColor.SetAlpha(0);
+        block.DOColor(curColor, 1f).onComplete = () =>
         {           
             gameObject.SetActive(true);
             MoveCongrats();
