@@ -641,8 +641,6 @@ public class Jelly : MonoBehaviour , IOnCollisionEnter2D
 
     void PrintDebugInfo(string method, Collision2D other)
     {
-        int id1 = this.gameObject.GetInstanceID();
-        int id2 = other.gameObject.GetInstanceID();
     }
 
     /// <summary>
@@ -710,8 +708,6 @@ public class Jelly : MonoBehaviour , IOnCollisionEnter2D
         {
             return;
         }
-
-        int animalIDOther = jelly.animalID;
     }
 
     /// <summary>
